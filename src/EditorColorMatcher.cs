@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Runs in the editor as well as in play mode.
+/// </summary>
+[ExecuteInEditMode]
+public class EditorColorMatcher : MonoBehaviour
+{
+    private Theme theme;
+}
