@@ -766,12 +766,19 @@ public class GameControl : MonoBehaviour
         // Quest progress counts only while the active quest's theme is in use.
         if(currentTheme.name == eQuests.current)
         {
-            // Score counts one per joined dot and star, while starsRound holds the possibly
-            // doubled stars, so this difference is the dots joined this round. It is cast to uint
-            // and wraps if starsRound exceeds score.
-            uint progress = (uint)(score - starsRound);
+            // The dots joined this round, never negative, so the cast to uint does not wrap.
+            uint progress = (uint)DotsJoined();
             eQuests.IncrementEvent("CgkIyoKsvogBEAIQDQ", progress);
         }
+    }
+
+    /// <summary>
+    /// Score counts one per joined dot and star, while starsRound holds the stars doubled when the
+    /// doubler is owned, so they are halved back before they are taken off.
+    /// </summary>
+    int DotsJoined()
+    {
+        return score - (starDoubler ? starsRound / 2 : starsRound);
     }
 
     void CalcBonusDivisor()
@@ -822,9 +829,8 @@ public class GameControl : MonoBehaviour
             // Any non-classic round, including a bonus round, uses up the bonus.
             ResetBonus();
         }
-        // Dots joined is score minus stars, matching the quest progress and the analytics "dots"
-        // value below.
-        eTracker.IncrInt("dots_joined", score - starsRound, true);
+        // Dots joined this round, matching the quest progress and the analytics "dots" value below.
+        eTracker.IncrInt("dots_joined", DotsJoined(), true);
         ShowBestScore();
         // Records the highest target speed reached, read before it is zeroed below.
         float topSpeed = PlayerPrefs.GetFloat("topSpeed", 0);
@@ -839,7 +845,7 @@ public class GameControl : MonoBehaviour
         // The menu appears two seconds later, letting the end of the round play out.
         Invoke("ShowMainMenu", 2);
         ReportProgress();
-        int dots = score - starsRound;
+        int dots = DotsJoined();
         Analytics.CustomEvent("game_over", new Dictionary<string, object>
         {
             { "score", score },
