@@ -238,7 +238,7 @@ namespace UnityEngine
         public static void print(object message) { Debug.Log(message); }
     }
 
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+    public enum SendMessageOptions { DontRequireReceiver }
 
     public class HideInInspector : Attribute { }
     public class ExecuteInEditMode : Attribute { }
@@ -297,7 +297,7 @@ namespace UnityEngine
         {
             Time.time += Time.deltaTime;
             var live = All<MonoBehaviour>().ToList();
-            foreach (var b in live.Where(b => !b.started).ToList())
+            foreach (var b in live.Where(b => !b.started))
                 if (Live(b))
                 {
                     b.started = true;
