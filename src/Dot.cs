@@ -131,10 +131,9 @@ public class Dot : MonoBehaviour
     {
         if (gameControl.state != "playing")
             return;
-        // Counted for every hit while playing, even when the dot is not bad and the run goes on.
-        eTracker.IncrInt("death_line");
         if (type == "bad")
         {
+            eTracker.IncrInt("death_line");
             blink = true;
             blinkCounter = 0;
             gameControl.deathType = "line_hit";
