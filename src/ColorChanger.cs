@@ -30,7 +30,7 @@ public class ColorChanger : MonoBehaviour
     /// </summary>
     private void Awake()
     {
-        gameControl = (GameControl)FindObjectOfType(typeof(GameControl));
+        gameControl = FindObjectOfType<GameControl>();
         image = gameObject.GetComponent<Image>();
         text = gameObject.GetComponent<Text>();
         sprite = gameObject.GetComponent<SpriteRenderer>();
