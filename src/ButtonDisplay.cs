@@ -71,19 +71,19 @@ public class ButtonDisplay : MonoBehaviour
         }
 
         // pick random buttons
-        int itemsAdded = maxButtons;
+        int slotsLeft = maxButtons;
         // If there are more forced buttons than slots, the extras stay hidden in list order.
         foreach (GameObject gameObjectForce in forceList)
-            if (itemsAdded > 0)
+            if (slotsLeft > 0)
             {
                 gameObjectForce.SetActive(true);
-                itemsAdded--;
+                slotsLeft--;
             }
 
         // Example: maxButtons 2 with one forced gift leaves 1 slot, so random buttons are removed
         // until one remains; with 0 slots all are removed.
-        if (buttonList.Count > itemsAdded)
-            while (buttonList.Count > itemsAdded)
+        if (buttonList.Count > slotsLeft)
+            while (buttonList.Count > slotsLeft)
                 buttonList.RemoveAt(Random.Range(0, buttonList.Count));
 
         // turn on all buttons in playerMenu

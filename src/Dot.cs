@@ -160,12 +160,12 @@ public class Dot : MonoBehaviour
 
     private void UpdateCollectSprite()
     {
-        var spriteScale2 = 3f;
+        var spriteRatio = 3f;
         // The sprite scale is divided by 3 so it eases toward targetSize, then multiplied back; at
         // targetSize 1.9 it settles near 5.7.
-        var spriteScale = collectSprite.transform.localScale.x / spriteScale2 +
-                          (targetSize - collectSprite.transform.localScale.x / spriteScale2) * Time.deltaTime * 5;
-        spriteScale *= spriteScale2;
+        var spriteScale = collectSprite.transform.localScale.x / spriteRatio +
+                          (targetSize - collectSprite.transform.localScale.x / spriteRatio) * Time.deltaTime * 5;
+        spriteScale *= spriteRatio;
         collectSprite.transform.localScale = new Vector3(spriteScale, spriteScale, spriteScale);
         // Fades by 0.01 alpha each frame, so fade time follows frame rate.
         collectSprite.color -= new Color(0, 0, 0, 1 / 100f);
@@ -218,11 +218,11 @@ public class Dot : MonoBehaviour
     public bool ConnectionsOffscreen()
     {
         // True if any connected dot has gone offscreen.
-        var connectionItem = false;
+        var anyOffscreen = false;
         foreach (var dot in connections)
             if (dot.state == "offscreen")
-                connectionItem = true;
-        return connectionItem;
+                anyOffscreen = true;
+        return anyOffscreen;
     }
 
     public void Init(Vector3 newStartPos, float typeRandom)
